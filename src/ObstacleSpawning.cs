@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class ObstacleSpawning : MonoBehaviour
+{
+    [SerializeField] private Transform spawnPoint;
+    public GameObject spawnItem;
+    private bool hasSpawned = false;
+
+    private void OnTriggerEnter2D(Collider2D collision)
+    {
+        if (collision.gameObject.CompareTag("Player"))
+        {
+            if (!hasSpawned)
+            {
+                hasSpawned = true;
+            }
+        }
+    }
+}
