@@ -13,6 +13,7 @@ public class ObstacleSpawning : MonoBehaviour
             if (!hasSpawned)
             {
                 hasSpawned = true;
+                Instantiate(spawnItem, spawnPoint.position, spawnPoint.rotation);
             }
         }
     }

@@ -36,6 +36,8 @@ public class PlayerProfile : MonoBehaviour
     GameObject UserNameChangeCanvas;
     [SerializeField]
     TextMeshProUGUI Txt_ProfileName;
+    [SerializeField]
+    RawImage profileImage;
 
 
     private void Awake()
@@ -123,6 +125,7 @@ public class PlayerProfile : MonoBehaviour
 
     void SetProfileImage(Texture2D texture)
     {
+        profileImage.texture = texture;
     }
 
     public void Clicked_Profile()
@@ -159,8 +162,9 @@ public class PlayerProfile : MonoBehaviour
         gameDataManager = GameDataManager.instance;
         if (gameDataManager == null)
         {
-            // This early exit leaves Save and Exit non-interactable.
             Debug.LogError("GameDataManager is not initialized!");
+            if (SaveButton != null) SaveButton.interactable = true;
+            if (ExitButton != null) ExitButton.interactable = true;
             yield break;
         }
 

@@ -35,8 +35,7 @@ public class UsernameEdit : MonoBehaviour
     /// </summary>
     void SaveUsername(string newUsername)
     {
-        // Stored under "Username", a different key from the "UserName" cleared on logout.
-        PlayerPrefs.SetString("Username", newUsername);  // Save the new username in PlayerPrefs
+        PlayerPrefs.SetString("UserName", newUsername);  // Save the new username in PlayerPrefs
         PlayerPrefs.Save();  // Make sure it's saved
 
         usernameText.text = newUsername;  // Update the TextMeshPro text

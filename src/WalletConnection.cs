@@ -13,7 +13,7 @@ public class WalletConnection : MonoBehaviour
     public UnityEvent<string> OnLoggedIn;
 
     [SerializeField]
-    private string apiEndPointURL;
+    private string apiEndPointURL = "https://game-api.example/api/public/v0/login-with-thirdweb";
 
     private string responseMessage;
 
@@ -104,7 +104,7 @@ public class WalletConnection : MonoBehaviour
            { "address", walletAddress }
         };
 
-        string url = $"{"https://game-api.example/api/public/v0/login-with-thirdweb"}";
+        string url = apiEndPointURL;
 
         using (UnityWebRequest webRequest = UnityWebRequest.Post(url, data))
         {
