@@ -56,7 +56,7 @@ public class OpeningScene
         Wallet.OnLoggedIn = new UnityEvent<string>();
         Wallet.OnLoggedIn.AddListener(address => LoggedInAddress = address);
 
-        Profile = Add<PlayerProfile>(ProfileCanvas, "Profile");
+        Profile = ProfileCanvas.AddComponent<PlayerProfile>();
         ProfileTab = Add<Image>(ProfileCanvas, "Profile Tab").gameObject;
         InboxTab = Add<Image>(ProfileCanvas, "Inbox Tab").gameObject;
         Profile.usernameText = Username = Add<TextMeshProUGUI>(ProfileCanvas, "Username");
