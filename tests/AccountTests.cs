@@ -1,7 +1,10 @@
 using System;
+using System.Linq;
 using GameServerStub;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 public class AccountTests : EngineTest, IDisposable
@@ -145,5 +148,48 @@ public class AccountTests : EngineTest, IDisposable
         Assert.False(scene.ProfileCanvas.activeSelf);
         Assert.True(scene.ProfileTab.activeSelf && !scene.InboxTab.activeSelf);
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+    }
+
+    [Fact]
+    public void GarageShowsTheFirstOwnedCarAtItsLevel()
+    {
+        var (car, icon, fills, texts) = OpenGarage(true);
+        Assert.Same(car.carIcon, icon.sprite);
+        Assert.Equal(Color.white, icon.color);
+        Assert.Equal(new[] { 0.889, 1, 0.8, 0.667 }, fills.Select(f => Math.Round(f.fillAmount, 3)));
+        Assert.Equal(new[] { "180", "72", "40", "60" }, texts.Select(t => t.text));
+        car.CarLevel = 0;
+        scene.Data.RefreshUI();
+        Assert.Equal(new[] { "72", "29", "20", "45" }, texts.Select(t => t.text));
+    }
+
+    [Fact]
+    public void GarageWithoutCarsShowsNothing()
+    {
+        var (_, icon, fills, texts) = OpenGarage(false);
+        Assert.All(texts, t => Assert.Equal("--", t.text));
+        Assert.All(fills, f => Assert.Equal(0, f.fillAmount));
+        Assert.Equal(Color.black, icon.color);
+    }
+
+    private (Car, Image, Image[], TextMeshProUGUI[]) OpenGarage(bool ownsCar)
+    {
+        Engine.Frame();
+        scene.Wallet.GoogleLogin();
+        Engine.Run(1);
+        if (ownsCar) server.GiveCar(scene.LoggedInAddress, "Falcon", 1);
+        var stats = new[] { new CarStats { topSpeed = 10, accleration = 2, handling = 20, maxHealth = 45 }, new CarStats { topSpeed = 25, accleration = 5, handling = 40, maxHealth = 60 } };
+        var car = new Car { name = "Falcon", carIcon = new Sprite(), carstatsHolder = new CarStatsHolder { level = stats } };
+        GameObject garage = Inactive("Garage");
+        garage.AddComponent<SpawnManager>().Set("allCars", new[] { car });
+        Image icon = Widget<Image>();
+        Image[] fills = { Widget<Image>(), Widget<Image>(), Widget<Image>(), Widget<Image>() };
+        TextMeshProUGUI[] texts = { Widget<TextMeshProUGUI>(), Widget<TextMeshProUGUI>(), Widget<TextMeshProUGUI>(), Widget<TextMeshProUGUI>() };
+        garage.AddComponent<MultiplayerGarage>().Set("G_CarImage", icon)
+            .Set("G_topSpeed", fills[0]).Set("G_acceleration", fills[1]).Set("G_handeling", fills[2]).Set("G_durability", fills[3])
+            .Set("t_Speed", texts[0]).Set("t_Acceleration", texts[1]).Set("t_Handeling", texts[2]).Set("t_Durability", texts[3]);
+        garage.SetActive(true);
+        Engine.Run(1);
+        return (car, icon, fills, texts);
     }
 }

@@ -9,7 +9,7 @@ using Xunit;
 
 public class MultiplayerTests : EngineTest
 {
-    private readonly GameObject root = Inactive("Multiplayer"), playerPrefab = Engine.Prefab("Player");
+    private readonly GameObject root, playerPrefab;
     private readonly NetworkManager network;
     private readonly Transform[] spawnPoints;
     private readonly TextMeshProUGUI status, countdown, readyText, lobbyCountdown;
@@ -17,6 +17,8 @@ public class MultiplayerTests : EngineTest
     // The Multiplayer scene as its Inspector wires it; nothing is started yet.
     public MultiplayerTests()
     {
+        root = Inactive("Multiplayer");
+        playerPrefab = Engine.Prefab("Player");
         network = Add<NetworkManager>("NetworkManager");
         network.NetworkConfig.PlayerPrefab = playerPrefab;
         playerPrefab.AddComponent<NetworkObject>();
