@@ -126,7 +126,7 @@ public class AccountTests : EngineTest, IDisposable
     }
 
     [Fact]
-    public void EmptyUsernameSendsNothing()
+    public void UsernameIsNotSentWhenEmptyOrWithoutGameData()
     {
         LogInAndOpenProfile();
         scene.UsernameInput.onSubmit.Invoke("");
@@ -134,6 +134,10 @@ public class AccountTests : EngineTest, IDisposable
         Assert.Contains("Error: Username is empty!", Engine.Logs);
         Assert.Equal("Player1", scene.Data.DataHolder.data.username);
         Assert.True(scene.Save.interactable && scene.Exit.interactable && !scene.GearScreen.activeSelf);
+        UnityEngine.Object.Destroy(scene.Data.gameObject);
+        scene.UsernameInput.onSubmit.Invoke("Speedy");
+        Assert.Contains("Error: GameDataManager is not initialized!", Engine.Logs);
+        Assert.True(scene.Save.interactable && scene.Exit.interactable);
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Xunit;
 
@@ -13,9 +12,9 @@ public abstract class EngineTest
     }
 
     /// <summary>A scene object built inactive, so its scripts wake once the test has wired them and activates it.</summary>
-    protected static GameObject Inactive(string name, string tag = "Untagged")
+    protected static GameObject Inactive(string name)
     {
-        var gameObject = new GameObject(name) { tag = tag };
+        var gameObject = new GameObject(name);
         gameObject.SetActive(false);
         return gameObject;
     }
