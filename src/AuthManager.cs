@@ -37,7 +37,7 @@ public class AuthManager : MonoBehaviour
         form.AddField("registerWith", registerWith);
         form.AddField("game", game);
 
-        UnityWebRequest www = UnityWebRequest.Post(url, form);
+        using UnityWebRequest www = UnityWebRequest.Post(url, form);
 
 
 
@@ -74,7 +74,7 @@ public class AuthManager : MonoBehaviour
         form.AddField("game", game);
 
 
-        UnityWebRequest www = UnityWebRequest.Post(url, form);
+        using UnityWebRequest www = UnityWebRequest.Post(url, form);
 
 
         yield return www.SendWebRequest();

@@ -161,8 +161,7 @@ public class LobbySystem : NetworkBehaviour
     private void StartRace()
     {
         Debug.Log("[SERVER] Starting Race...");
-        // Loads locally without networked scene management, so clients do not follow.
-        SceneManager.LoadScene("RaceScene");
+        NetworkManager.Singleton.SceneManager.LoadScene("RaceScene", LoadSceneMode.Single);
     }
 
     /// <summary>

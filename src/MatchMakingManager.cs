@@ -22,8 +22,9 @@ public class MatchMakingManager : NetworkBehaviour
 
     // Called by the client to request joining the queue
     [ServerRpc(RequireOwnership = false)]
-    public void QueuePlayerServerRpc(ulong playerId)
+    public void QueuePlayerServerRpc(ServerRpcParams serverRpcParams = default)
     {
+        ulong playerId = serverRpcParams.Receive.SenderClientId;
         if (!matchmakingQueue.Contains(playerId))
         {
             matchmakingQueue.Add(playerId);
@@ -37,19 +38,20 @@ public class MatchMakingManager : NetworkBehaviour
             }
             else
             {
-                UpdatePlayerReadyCountClientRpc();
+                UpdatePlayerReadyCountClientRpc(playerReadyStatus.Count);
             }
         }
     }
 
     // Mark player as ready
     [ServerRpc(RequireOwnership = false)]
-    public void SetPlayerReadyServerRpc(ulong playerId)
+    public void SetPlayerReadyServerRpc(ServerRpcParams serverRpcParams = default)
     {
+        ulong playerId = serverRpcParams.Receive.SenderClientId;
         if (!playerReadyStatus.ContainsKey(playerId))
         {
             playerReadyStatus[playerId] = true;
-            UpdatePlayerReadyCountClientRpc();
+            UpdatePlayerReadyCountClientRpc(playerReadyStatus.Count);
         }
     }
 
@@ -72,9 +74,8 @@ public class MatchMakingManager : NetworkBehaviour
     }
 
     [ClientRpc]
-    private void UpdatePlayerReadyCountClientRpc()
+    private void UpdatePlayerReadyCountClientRpc(int playerNum)
     {
-        int playerNum = playerReadyStatus.Count;
         LobbyUI.Instance.UpdatePlayersReady(playerNum);
     }
 }

@@ -68,6 +68,7 @@ public class MultiplayerGarage : MonoBehaviour
         // Wait until CarDataLoaded is true
         yield return new WaitUntil(() => GameDataManager.instance.CarDataLoaded);
 
+        if (spawnManager == null) spawnManager = FindAnyObjectByType<SpawnManager>();
         Init(true);
         GarageStatsUpdate(selectedCarNum);
     }

@@ -30,13 +30,13 @@ public class MultiplayerRaceManager : NetworkBehaviour
         // Server loads the scene first
         NetworkManager.Singleton.SceneManager.LoadScene(mapName, LoadSceneMode.Single);
 
-        // Wait briefly to ensure scene loads before spawning players
-        StartCoroutine(WaitForSceneLoad());
+        // Wait for the scene to load before spawning players
+        StartCoroutine(WaitForSceneLoad(mapName));
     }
 
-    private IEnumerator WaitForSceneLoad()
+    private IEnumerator WaitForSceneLoad(string mapName)
     {
-        yield return new WaitForSeconds(2f); // Small delay to let the scene load before spawning
+        yield return new WaitUntil(() => SceneManager.GetActiveScene().name == mapName); // The map's spawn points exist once it is active
 
         // Spawn players directly on their predefined spawn points
         MultiplayerSpawnManager.Instance.SpawnPlayers();

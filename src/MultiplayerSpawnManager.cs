@@ -28,6 +28,11 @@ public class MultiplayerSpawnManager : NetworkBehaviour
         }
     }
 
+    public override void OnNetworkDespawn()
+    {
+        NetworkManager.Singleton.OnClientConnectedCallback -= SpawnPlayer;
+    }
+
     private void SpawnPlayer(ulong clientId)
     {
         if (playerIndex >= spawnPoints.Length)

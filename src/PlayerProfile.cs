@@ -118,8 +118,8 @@ public class PlayerProfile : MonoBehaviour
 
 
         // Progress within the current XP band, e.g. prev 100, next 300, current 200 gives 0.5;
-        // equal prev and next divides by zero.
-        float xpProgress = (float)(currentXP - prevXP) / (nextXP - prevXP);
+        // equal prev and next (no band left) shows a full bar.
+        float xpProgress = nextXP == prevXP ? 1f : (float)(currentXP - prevXP) / (nextXP - prevXP);
         XPBar.fillAmount = xpProgress;
     }
 
@@ -187,7 +187,7 @@ public class PlayerProfile : MonoBehaviour
             yield break;
         }
 
-        UnityWebRequest webRequest = UnityWebRequest.Post(gameDataManager.Link.Link_SaveProfileImage() + gameDataManager.DataHolder.data._id, form);
+        using UnityWebRequest webRequest = UnityWebRequest.Post(gameDataManager.Link.Link_SaveProfileImage() + gameDataManager.DataHolder.data._id, form);
         webRequest.SetRequestHeader("Authorization", "Bearer " + gameDataManager.DataHolder.access_token);
 
 

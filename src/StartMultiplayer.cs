@@ -21,8 +21,11 @@ public class StartMultiplayer : MonoBehaviour
         {
             NetworkManager.Singleton.StartHost();
         }
-        // Runs in both branches, so a pure client would also try to spawn the level.
-        LoadMultiplayerLevel();
+        // Only the server or host spawns the level; clients receive it over the network.
+        if (NetworkManager.Singleton.IsServer)
+        {
+            LoadMultiplayerLevel();
+        }
     }
 
     private void LoadMultiplayerLevel()

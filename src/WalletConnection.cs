@@ -130,11 +130,13 @@ public class WalletConnection : MonoBehaviour
                 {
                     Debug.LogError($"Failed to send wallet address: {task.error}");
                     LoadingCanvas.Instance.DisableAllLoadingScreens();
+                    throw new Exception($"Unexpected response code {responseCode}");
                 }
             }
             else
             {
                 Debug.LogError($"Request failed: {task.error}");
+                throw new Exception(task.error);
             }
         }
     }

@@ -1,6 +1,7 @@
 // Stand-in for Unity Netcode for GameObjects (Unity.Netcode), run as a host in one process: the server
-// and local client 0 at once. ServerRpc and ClientRpc methods run where they are called; the host's
-// side can connect remote clients, which join ConnectedClients and raise OnClientConnectedCallback.
+// and local client 0 at once. ServerRpc and ClientRpc methods run where they are called (a remote
+// client's ServerRpc is called with its ServerRpcParams); the host's side can connect remote clients,
+// which join ConnectedClients and raise OnClientConnectedCallback.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -30,6 +31,13 @@ namespace Unity.Netcode
         {
             IsServer = IsClient = true;
             ConnectClient();
+            return true;
+        }
+
+        /// <summary>A client only, as on a player's machine: it is not the server.</summary>
+        public bool StartClient()
+        {
+            IsClient = true;
             return true;
         }
 
@@ -88,12 +96,24 @@ namespace Unity.Netcode
         public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
         public bool IsOwner => NetworkObject != null && NetworkObject.IsSpawned && NetworkObject.OwnerClientId == NetworkManager.LocalClientId;
         public virtual void OnNetworkSpawn() { }
+        public virtual void OnNetworkDespawn() { }
     }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class ServerRpcAttribute : Attribute
     {
         public bool RequireOwnership = true;
+    }
+
+    /// <summary>Filled in by the network with the calling client; a call on the host is from client 0.</summary>
+    public struct ServerRpcParams
+    {
+        public ServerRpcReceiveParams Receive;
+    }
+
+    public struct ServerRpcReceiveParams
+    {
+        public ulong SenderClientId;
     }
 
     [AttributeUsage(AttributeTargets.Method)]

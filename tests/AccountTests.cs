@@ -82,6 +82,13 @@ public class AccountTests : EngineTest, IDisposable
         Assert.Equal("Apple Login failed. Please try again.", scene.WalletStatus.text);
         Assert.False(scene.GearScreen.activeSelf);
         Assert.Null(scene.LoggedInAddress);
+
+        Engine.Frame();
+        scene.Wallet.Set("apiEndPointURL", server.Url + "/api/public/v0/unknown").GoogleLogin();
+        Engine.Run(1);
+        Assert.Equal("Google Login failed. Please try again.", scene.WalletStatus.text);
+        Assert.True(scene.Wallet.gameObject.activeSelf && !scene.Tutorial.activeSelf && !scene.GearScreen.activeSelf);
+        Assert.Equal("", PlayerPrefs.GetString("Token"));
     }
 
     [Fact]
@@ -168,6 +175,13 @@ public class AccountTests : EngineTest, IDisposable
     }
 
     [Fact]
+    public void GarageFindsASpawnManagerThatWakesAfterIt()
+    {
+        var (_, _, _, texts) = OpenGarage(true, spawnManagerAfterGarage: true);
+        Assert.Equal(new[] { "180", "72", "40", "60" }, texts.Select(t => t.text));
+    }
+
+    [Fact]
     public void GarageWithoutCarsShowsNothing()
     {
         var (_, icon, fills, texts) = OpenGarage(false);
@@ -176,7 +190,7 @@ public class AccountTests : EngineTest, IDisposable
         Assert.Equal(Color.black, icon.color);
     }
 
-    private (Car, Image, Image[], TextMeshProUGUI[]) OpenGarage(bool ownsCar)
+    private (Car, Image, Image[], TextMeshProUGUI[]) OpenGarage(bool ownsCar, bool spawnManagerAfterGarage = false)
     {
         Engine.Frame();
         scene.Wallet.GoogleLogin();
@@ -184,8 +198,8 @@ public class AccountTests : EngineTest, IDisposable
         if (ownsCar) server.GiveCar(scene.LoggedInAddress, "Falcon", 1);
         var stats = new[] { new CarStats { topSpeed = 10, accleration = 2, handling = 20, maxHealth = 45 }, new CarStats { topSpeed = 25, accleration = 5, handling = 40, maxHealth = 60 } };
         var car = new Car { name = "Falcon", carIcon = new Sprite(), carstatsHolder = new CarStatsHolder { level = stats } };
-        GameObject garage = Inactive("Garage");
-        garage.AddComponent<SpawnManager>().Set("allCars", new[] { car });
+        GameObject garage = Inactive("Garage"), cars = spawnManagerAfterGarage ? Inactive("Cars") : garage;
+        cars.AddComponent<SpawnManager>().Set("allCars", new[] { car });
         Image icon = Widget<Image>();
         Image[] fills = { Widget<Image>(), Widget<Image>(), Widget<Image>(), Widget<Image>() };
         TextMeshProUGUI[] texts = { Widget<TextMeshProUGUI>(), Widget<TextMeshProUGUI>(), Widget<TextMeshProUGUI>(), Widget<TextMeshProUGUI>() };
@@ -193,6 +207,7 @@ public class AccountTests : EngineTest, IDisposable
             .Set("G_topSpeed", fills[0]).Set("G_acceleration", fills[1]).Set("G_handeling", fills[2]).Set("G_durability", fills[3])
             .Set("t_Speed", texts[0]).Set("t_Acceleration", texts[1]).Set("t_Handeling", texts[2]).Set("t_Durability", texts[3]);
         garage.SetActive(true);
+        cars.SetActive(true);
         Engine.Run(1);
         return (car, icon, fills, texts);
     }

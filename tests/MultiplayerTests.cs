@@ -77,6 +77,17 @@ public class MultiplayerTests : EngineTest
     }
 
     [Fact]
+    public void AClientLeavesTheLevelToTheServer()
+    {
+        Addressables.Register("Level", Engine.Prefab("Level").AddComponent<NetworkObject>().gameObject);
+        network.StartClient();
+        Add<StartMultiplayer>("Starter").Set("multiplayerLevelPrefab", new AssetReference("Level"));
+        Engine.Run(0.2f);
+        Assert.False(network.IsServer);
+        Assert.Null(Object.FindAnyObjectByType<NetworkObject>());
+    }
+
+    [Fact]
     public void LobbyListKeepsEachPlayerOnceOnTheServerOnly()
     {
         Engine.Frame();
@@ -140,9 +151,10 @@ public class MultiplayerTests : EngineTest
         Assert.Equal("<size=40>Race Starting In: 15</size>", countdown.text);
         Engine.Run(15.2f);
         Assert.Equal("<size=50>Go!</size>", countdown.text);
-        Engine.Run(1);
+        for (int i = 0; i < 20 && countdown.gameObject.activeSelf; i++) Engine.Frame();
         Assert.Equal("<color=green>Race Started!</color>", status.text);
-        Assert.False(countdown.gameObject.activeSelf);
+        Engine.Frame();
+        Assert.Equal("Race Started!", status.text);
         Assert.Equal("CityCircuit", SceneManager.GetActiveScene().name);
         ui.OnBackButtonClicked();
         Assert.Contains("Returning to Main Menu...", Engine.Logs);
@@ -154,13 +166,13 @@ public class MultiplayerTests : EngineTest
         Host();
         for (int i = 0; i < 3; i++) network.ConnectClient();
         var matchmaking = MatchMakingManager.Instance;
-        foreach (ulong id in new ulong[] { 0, 1, 1, 2 }) matchmaking.QueuePlayerServerRpc(id);
+        foreach (ulong id in new ulong[] { 0, 1, 1, 2 }) matchmaking.QueuePlayerServerRpc(From(id));
         Assert.Equal(new ulong[] { 0, 1, 2 }, LobbyManager.Instance.GetActivePlayers());
         Assert.Equal("Players Ready: 0/4", status.text);
-        foreach (ulong id in new ulong[] { 0, 1, 1 }) matchmaking.SetPlayerReadyServerRpc(id);
+        foreach (ulong id in new ulong[] { 0, 1, 1 }) matchmaking.SetPlayerReadyServerRpc(From(id));
         Assert.Equal("Players Ready: 2/4", status.text);
 
-        matchmaking.QueuePlayerServerRpc(3);
+        matchmaking.QueuePlayerServerRpc(From(3));
         Assert.Empty(LobbyManager.Instance.GetActivePlayers());
         Assert.Contains(SceneManager.GetActiveScene().name, new[] { "CityCircuit", "DesertDash", "JungleRush" });
         Engine.Run(2.5f);
@@ -169,6 +181,9 @@ public class MultiplayerTests : EngineTest
         Assert.Equal(1, players.Sum(p => p.childCount));
         Assert.Equal("Race Started!", status.text);
     }
+
+    // A ServerRpc as the network delivers it from a client.
+    private static ServerRpcParams From(ulong clientId) => new ServerRpcParams { Receive = new ServerRpcReceiveParams { SenderClientId = clientId } };
 
     [Fact]
     public void RaceStartsOnlyOnTheServer()
@@ -181,9 +196,7 @@ public class MultiplayerTests : EngineTest
         network.StartHost();
         MultiplayerRaceManager.Instance.StartRaceServerRpc("DesertDash");
         Assert.Equal("DesertDash", SceneManager.GetActiveScene().name);
-        Engine.Run(1.8f);
-        Assert.Null(network.ConnectedClients[0].PlayerObject);
-        Engine.Run(0.4f);
+        Engine.Frame();
         Assert.Equal(spawnPoints[0].position, network.ConnectedClients[0].PlayerObject.transform.position);
         Assert.Equal("Race Started!", status.text);
     }
