@@ -153,6 +153,7 @@ public class MultiplayerTests : EngineTest
         Assert.Equal("<size=50>Go!</size>", countdown.text);
         for (int i = 0; i < 20 && countdown.gameObject.activeSelf; i++) Engine.Frame();
         Assert.Equal("<color=green>Race Started!</color>", status.text);
+        Assert.False(countdown.gameObject.activeSelf);
         Engine.Frame();
         Assert.Equal("Race Started!", status.text);
         Assert.Equal("CityCircuit", SceneManager.GetActiveScene().name);
