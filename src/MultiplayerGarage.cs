@@ -97,11 +97,11 @@ public class MultiplayerGarage : MonoBehaviour
         if (OwnedCars.Length != 0)
         {
             // Also calls UpdateCarInfo, so with cars present the stats are drawn twice per Init.
-            Carshorter();
+            FillCurrentCarList();
         }
     }
 
-    private void Carshorter()
+    private void FillCurrentCarList()
     {
         foreach (Car car in OwnedCars)
         {

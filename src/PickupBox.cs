@@ -24,7 +24,7 @@ public class PickupBox : MonoBehaviour
     private void Start()
     {
         audioSource = GetComponent<AudioSource>();
-        StartCoroutine(ObjectDelay());
+        StartCoroutine(FindPowerUpSpriteAfterDelay());
     }
 
     private void OnTriggerEnter2D(Collider2D other)
@@ -87,7 +87,7 @@ public class PickupBox : MonoBehaviour
         portalSprite.enabled = false;
     }
 
-    private IEnumerator ObjectDelay()
+    private IEnumerator FindPowerUpSpriteAfterDelay()
     {
         yield return new WaitForSeconds(Delay);
         powerupSprite = GameObject.FindGameObjectWithTag("Power Up Sprite");
