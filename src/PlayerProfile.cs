@@ -119,7 +119,7 @@ public class PlayerProfile : MonoBehaviour
 
         // Progress within the current XP band, e.g. prev 100, next 300, current 200 gives 0.5;
         // equal prev and next (no band left) shows a full bar.
-        float xpProgress = nextXP == prevXP ? 1f : (float)(currentXP - prevXP) / (nextXP - prevXP);
+        float xpProgress = nextXP == prevXP ? 1f : (currentXP - prevXP) / (nextXP - prevXP);
         XPBar.fillAmount = xpProgress;
     }
 
@@ -168,7 +168,6 @@ public class PlayerProfile : MonoBehaviour
             yield break;
         }
 
-        empty jsonEmpty = new empty();
         WWWForm form = new WWWForm();
         // Reads the displayed label, so the edit field must have written the new name into
         // usernameText first.

@@ -104,14 +104,12 @@ public class WalletConnection : MonoBehaviour
            { "address", walletAddress }
         };
 
-        string url = apiEndPointURL;
-
-        using (UnityWebRequest webRequest = UnityWebRequest.Post(url, data))
+        using (UnityWebRequest webRequest = UnityWebRequest.Post(apiEndPointURL, data))
         {
 
-            var task = await SendWebRequestAsync(webRequest);
+            var sentRequest = await SendWebRequestAsync(webRequest);
 
-            if (task.result == UnityWebRequest.Result.Success)
+            if (sentRequest.result == UnityWebRequest.Result.Success)
             {
                 int responseCode = (int)webRequest.responseCode;
                 string responseText = webRequest.downloadHandler.text;
@@ -128,15 +126,15 @@ public class WalletConnection : MonoBehaviour
                 }
                 else
                 {
-                    Debug.LogError($"Failed to send wallet address: {task.error}");
+                    Debug.LogError($"Failed to send wallet address: {sentRequest.error}");
                     LoadingCanvas.Instance.DisableAllLoadingScreens();
                     throw new Exception($"Unexpected response code {responseCode}");
                 }
             }
             else
             {
-                Debug.LogError($"Request failed: {task.error}");
-                throw new Exception(task.error);
+                Debug.LogError($"Request failed: {sentRequest.error}");
+                throw new Exception(sentRequest.error);
             }
         }
     }
