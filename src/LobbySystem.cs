@@ -26,7 +26,7 @@ public class LobbySystem : NetworkBehaviour
     private float countdownTimer = 0f;
 
     private List<ulong> activePlayers = new List<ulong>();
-    private bool isLobbyActive = false; // **Lobby becomes active only when opened**
+    private bool isLobbyActive = false; // Lobby becomes active only when opened
     private void Awake()
     {
         if (Instance == null)
@@ -41,7 +41,7 @@ public class LobbySystem : NetworkBehaviour
 
     private void Start()
     {
-        ResetLobbyUI(); // **Initialize UI without players**
+        ResetLobbyUI(); // Initialize UI without players
     }
     /// <summary>
     /// Safely check if the NetworkManager is running on the server.
@@ -56,7 +56,7 @@ public class LobbySystem : NetworkBehaviour
         // Joins are ignored until ActivateLobby is called, so players who join earlier are never
         // counted.
         if (!isLobbyActive || !IsServer)
-            return; // **Prevent execution before lobby is properly activated**
+            return; // Prevent execution before lobby is properly activated
         if (!activePlayers.Contains(playerId))
         {
             activePlayers.Add(playerId);
@@ -72,7 +72,7 @@ public class LobbySystem : NetworkBehaviour
 
     public void ActivateLobby()
     {
-        isLobbyActive = true; // **Now it starts to track players**
+        isLobbyActive = true; // Now it starts to track players
         Debug.Log("Lobby Activated");
     }
 

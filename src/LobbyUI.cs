@@ -96,8 +96,7 @@ public class LobbyUI : MonoBehaviour
     /// </summary>
     public void ResetLobbyUI()
     {
-        // Hardcoded 4 matches totalPlayers; change both together.
-        statusText.text = "Players Ready: 0/4";
+        statusText.text = $"Players Ready: 0/{totalPlayers}";
         countdownText.gameObject.SetActive(false);
         readyPlayers = 0;
     }
